@@ -1,0 +1,138 @@
+using System;
+using System.IO;
+
+namespace DS400
+{
+    /// <summary>
+    /// One gas entry of a bottle, 6 bytes: type, unit, signed pot, 16-bit value, flags.
+    /// </summary>
+    class DSGASComponent
+    {
+        private byte f_ga;
+        public byte GasTyp
+        {
+            get { return f_ga; }
+            set 
+            { 
+                f_ga = value;
+                // Type 0 marks an empty slot, so unit, pot, value and flags are zeroed with it.
+                if (f_ga == 0)
+                {
+                     f_ge = 0;
+                     f_pot = 0;
+                     f_value = 0;
+                     f_NIU = 0;
+                }
+            }
+        }
+
+        GasList gaslist = new GasList();
+        public int GasListIDX
+        {
+            get { return gaslist.GetGasListIDX(this.GasTyp);}
+            // The list index is turned into a gas number and stored as GasTyp, so index 0 of the
+            // list can empty the slot if its number is 0.
+            set { this.GasTyp = gaslist[value].TalneZoGasno;}
+        }
+
+        private byte f_ge; 
+        public byte GasUnit
+        {
+            get { return f_ge; }
+            set 
+            { 
+                f_ge = value;
+                // Unit 0 also empties the slot through GasTyp. This does not recurse, because the
+                // GasTyp setter writes the fields directly.
+                if(f_ge == 0)
+                    GasTyp = 0;
+            }
+        }
+
+        private sbyte f_pot;
+        public sbyte GasPot
+        {
+            get { return f_pot; }
+            set { f_pot = value; }
+        }
+
+        private Int16 f_value;
+        public Int16 GasValue
+        {
+            get { return f_value; }
+            set { f_value = value; }
+        }
+
+        public String GasValueStr
+        {
+            get 
+            {
+                // Both the value and the pot must be assigned to ValPot before StrOrg is read.
+                VallaTix.ValPot.IntVal = f_value;
+                VallaTix.ValPot.pot = f_pot;
+                return VallaTix.ValPot.StrOrg;
+            }
+        }
+
+
+        private byte f_NIU;
+        public byte GasFlags
+        {
+            get { return f_NIU; }
+            set { f_NIU = value; }
+        }
+
+        public bool GasBump
+        {
+            get { return (f_NIU & 0x01) == 0x01; }
+            set
+            {
+                // Masks 254, 253 and 251 clear only the own bit, so false resets it and the other
+                // flag bits survive.
+                f_NIU &= 254;
+                if (value)
+                    f_NIU |= 0x01;
+            }
+        }
+
+        public bool GasCal
+        {
+            get { return (f_NIU & 0x02) == 0x02; }
+            set
+            {
+                f_NIU &= 253;
+                if (value)
+                    f_NIU |= 0x02;
+            }
+        }
+
+        public bool GasZpt
+        {
+            get { return (f_NIU & 0x04) == 0x04; }
+            set
+            {
+                f_NIU &= 251;
+                if (value)
+                    f_NIU |= 0x04;
+            }
+        }
+
+        public void ToStream(BinaryWriter bWrite)
+        {
+            bWrite.Write(f_ga);
+            bWrite.Write(f_ge);
+            bWrite.Write(f_pot);
+            bWrite.Write(f_value);
+            bWrite.Write(f_NIU);
+        }
+
+        public void FromStream(BinaryReader bRead)
+        {
+            f_ga = bRead.ReadByte();
+            f_ge = bRead.ReadByte();
+            f_pot = bRead.ReadSByte();
+            f_value = bRead.ReadInt16();
+            f_NIU = bRead.ReadByte();
+        }
+    }
+}
