@@ -145,11 +145,11 @@ namespace VallaTix
                 }
             }
             // This runs after the adapter port is moved, so the last used port ends up first and
-            // the adapter port second. The search here covers a list that is no longer fully
-            // sorted, so a miss only skips the move.
+            // the adapter port second. The list is no longer fully sorted here, so it is searched
+            // in order.
             if (LastPort.Length > 0)
             {
-                int rpi = portlist.BinarySearch(LastPort);
+                int rpi = portlist.IndexOf(LastPort);
                 if (rpi >= 0)
                 {
                     portlist.RemoveAt(rpi);
