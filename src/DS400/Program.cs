@@ -12,7 +12,7 @@ namespace DS400
         static void Main()
         {
             Application.EnableVisualStyles();
-            Application.Run(new Form());
+            Application.Run(new MainForm());
         }
     }
 }
