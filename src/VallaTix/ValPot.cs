@@ -52,8 +52,8 @@ namespace VallaTix {
                 v = Math.Abs(v);
 
               
-                // Integer and fraction parts are handled apart; the sign is restored only after
-                // range checking.
+                // Integer and fraction parts are handled apart; the sign is restored for the
+                // range check and the result.
                 int iScale=(int)v;
                 v = v - iScale;
 
@@ -77,11 +77,17 @@ namespace VallaTix {
                 if (ilen < fDigits)
                 {
                     vLen = fDigits - ilen;
-                    // Fraction digits are taken from the rounded value's text minus "0.", so 12.5
-                    // gives one digit, IntVal 125, dzp 1.
-                    if (Math.Round(v,vLen) > 0)
+                    // Fraction digits are taken from the rounded value's fixed-point text without
+                    // trailing zeros, minus "0.", so 12.5 gives one digit, IntVal 125, dzp 1. A
+                    // fraction that rounds up to one is carried, so 9.99999 gives 10.
+                    if (Math.Round(v, vLen) >= 1)
                     {
-                        vLen = (Math.Round(v, vLen).ToString("G")).Length - 2;
+                        iScale++;
+                        vLen = 0;
+                    }
+                    else if (Math.Round(v,vLen) > 0)
+                    {
+                        vLen = (Math.Round(v, vLen).ToString("F" + vLen).TrimEnd('0')).Length - 2;
                     }
                     else
                         vLen = 0;
@@ -103,7 +109,7 @@ namespace VallaTix {
                 
                 // A mantissa outside MinVal..MaxVal sets Error and zeroes IntVal instead of
                 // clamping.
-                if ((iScale > MaxVal) || (iScale<MinVal))
+                if (((sign ? -iScale : iScale) > MaxVal) || ((sign ? -iScale : iScale) < MinVal))
                 {
                    fError = true;
                    fValStr = "Error";

@@ -40,10 +40,10 @@ namespace DS400.Tests
         public void ValPotTextToMantissaAndBack()
         {
             Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
-            string[] text = { "12.5", "1234567", "0.125", "-3.5" };
-            int[] intVal = { 125, 12345, 125, -35 };
-            int[] dzp = { 1, -2, 3, 1 };
-            string[] back = { "12.5", "1234500", "0.125", "-3.5" };
+            string[] text = { "12.5", "1234567", "0.125", "-3.5", "9.99999", "0.00001" };
+            int[] intVal = { 125, 12345, 125, -35, 10, 1 };
+            int[] dzp = { 1, -2, 3, 1, 0, 5 };
+            string[] back = { "12.5", "1234500", "0.125", "-3.5", "10", "1E-05" };
             for (int i = 0; i < text.Length; i++)
             {
                 ValPot.StrOrg = text[i];
