@@ -102,9 +102,10 @@ namespace DS400
             f_Serialno = bRead.ReadUInt32();
             f_Prd_Date = bRead.ReadUInt32();
             f_HVer = bRead.ReadByte();
-            // ReadBytes can return fewer than ten bytes at stream end, and DSName then fails
-            // writing the terminator at index 9.
+            // ReadBytes can return fewer than ten bytes at stream end; the name is padded back to
+            // ten with zeros.
             f_DSName = bRead.ReadBytes(DSNameLength);
+            Array.Resize(ref f_DSName, DSNameLength);
         }
     }
 }

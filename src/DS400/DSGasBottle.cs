@@ -112,8 +112,9 @@ namespace DS400
         public void FromStream(BinaryReader bRead)
         {
             // ReadBytes replaces the array with a new one, which is shorter than 10 if the stream
-            // ends early.
+            // ends early; it is padded back to 10 with zeros.
             f_GasID = bRead.ReadBytes(MaxGasIdLength);
+            Array.Resize(ref f_GasID, MaxGasIdLength);
             f_BottleHoseLength = bRead.ReadByte();
             f_GasCount = bRead.ReadByte();
             f_NIU = bRead.ReadByte();

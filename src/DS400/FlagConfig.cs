@@ -136,6 +136,7 @@ namespace DS400
             f_deltaBumpDay = bRead.ReadUInt16();
             f_deltaCalDay = bRead.ReadUInt16();
             f_Flags = bRead.ReadBytes(3);
+            System.Array.Resize(ref f_Flags, 3);
         }
     }
 }

@@ -236,15 +236,19 @@ namespace VallaTix
             
         /// <summary>
         /// Runs on a timer thread; it only flags a timeout while an exchange is still in progress,
-        /// so a late tick after a complete answer does nothing.
+        /// so a late tick after a complete answer does nothing. The flags change under a lock
+        /// shared with the end of a complete answer.
         /// </summary>
         private void OnTimeOutEvent(Object source, ElapsedEventArgs e)
         {
             this.TimerTimeOut.Stop();
-            if (fIsWork == true) 
-            { 
-                fIsWork = false;
-                fTimeOut = true;
+            lock (this)
+            {
+                if (fIsWork == true) 
+                { 
+                    fIsWork = false;
+                    fTimeOut = true;
+                }
             }
         }
 
@@ -296,11 +300,16 @@ namespace VallaTix
                             ByteToBuffer(MBPort.GetByte);
 
                             // Running a CRC over a frame including its own CRC gives zero, so zero
-                            // marks the end of a complete frame.
+                            // marks the end of a complete frame, which clears a timeout that a
+                            // tick raised meanwhile.
                             if (this.RxChk == 0) 
                             { 
                                 TimerTimeOut.Stop();
-                                fIsWork = false;
+                                lock (this)
+                                {
+                                    fIsWork = false;
+                                    fTimeOut = false;
+                                }
                             }
 
                         }
