@@ -13,7 +13,7 @@ namespace DS400
         private byte  f_Charge400;
         private byte f_ChargePump;
         private byte f_D13Green;
-        private byte f_D13Read;
+        private byte f_D13Red;
         private byte f_Pump;
         private byte f_OptSen;
         private byte f_PreSen;
@@ -34,7 +34,7 @@ namespace DS400
              f_Charge400 = bRead.ReadByte();
              f_ChargePump = bRead.ReadByte();
              f_D13Green = bRead.ReadByte();
-             f_D13Read = bRead.ReadByte();
+             f_D13Red = bRead.ReadByte();
              f_Pump = bRead.ReadByte();
              f_OptSen = bRead.ReadByte();
              f_PreSen = bRead.ReadByte();
@@ -79,7 +79,7 @@ namespace DS400
 
         public bool D13Red
         {
-            get { return !(f_D13Read == 0); }
+            get { return !(f_D13Red == 0); }
         }
 
         public bool Pump

@@ -8,7 +8,7 @@ namespace DS400
     /// </summary>
     class DSFlowConfig
     {
-        private byte x;
+        private byte f_NIU;
 
         private ushort f_PWMMax;
         public ushort PWMMax
@@ -62,8 +62,8 @@ namespace DS400
         {
             // The leading byte is always sent as 0; the value read into it by FromStream is never
             // sent back.
-            x = 0;
-            bWrite.Write(x);
+            f_NIU = 0;
+            bWrite.Write(f_NIU);
             bWrite.Write(f_PWMMax);
             bWrite.Write(f_PWMStart);
             bWrite.Write(f_desired);
@@ -74,7 +74,7 @@ namespace DS400
 
         public void FromStream(BinaryReader bRead)
         {
-             x = bRead.ReadByte();
+             f_NIU = bRead.ReadByte();
              f_PWMMax = bRead.ReadUInt16();
              f_PWMStart = bRead.ReadUInt16();
              f_desired = bRead.ReadUInt16();

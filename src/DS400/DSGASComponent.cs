@@ -8,20 +8,20 @@ namespace DS400
     /// </summary>
     class DSGASComponent
     {
-        private byte f_ga;
+        private byte f_GasTyp;
         public byte GasTyp
         {
-            get { return f_ga; }
+            get { return f_GasTyp; }
             set 
             { 
-                f_ga = value;
+                f_GasTyp = value;
                 // Type 0 marks an empty slot, so unit, pot, value and flags are zeroed with it.
-                if (f_ga == 0)
+                if (f_GasTyp == 0)
                 {
-                     f_ge = 0;
+                     f_GasUnit = 0;
                      f_pot = 0;
                      f_value = 0;
-                     f_NIU = 0;
+                     f_GasFlags = 0;
                 }
             }
         }
@@ -35,16 +35,16 @@ namespace DS400
             set { this.GasTyp = gaslist[value].TalneZoGasno;}
         }
 
-        private byte f_ge; 
+        private byte f_GasUnit; 
         public byte GasUnit
         {
-            get { return f_ge; }
+            get { return f_GasUnit; }
             set 
             { 
-                f_ge = value;
+                f_GasUnit = value;
                 // Unit 0 also empties the slot through GasTyp. This does not recurse, because the
                 // GasTyp setter writes the fields directly.
-                if(f_ge == 0)
+                if(f_GasUnit == 0)
                     GasTyp = 0;
             }
         }
@@ -75,64 +75,64 @@ namespace DS400
         }
 
 
-        private byte f_NIU;
+        private byte f_GasFlags;
         public byte GasFlags
         {
-            get { return f_NIU; }
-            set { f_NIU = value; }
+            get { return f_GasFlags; }
+            set { f_GasFlags = value; }
         }
 
         public bool GasBump
         {
-            get { return (f_NIU & 0x01) == 0x01; }
+            get { return (f_GasFlags & 0x01) == 0x01; }
             set
             {
                 // Masks 254, 253 and 251 clear only the own bit, so false resets it and the other
                 // flag bits survive.
-                f_NIU &= 254;
+                f_GasFlags &= 254;
                 if (value)
-                    f_NIU |= 0x01;
+                    f_GasFlags |= 0x01;
             }
         }
 
         public bool GasCal
         {
-            get { return (f_NIU & 0x02) == 0x02; }
+            get { return (f_GasFlags & 0x02) == 0x02; }
             set
             {
-                f_NIU &= 253;
+                f_GasFlags &= 253;
                 if (value)
-                    f_NIU |= 0x02;
+                    f_GasFlags |= 0x02;
             }
         }
 
         public bool GasZpt
         {
-            get { return (f_NIU & 0x04) == 0x04; }
+            get { return (f_GasFlags & 0x04) == 0x04; }
             set
             {
-                f_NIU &= 251;
+                f_GasFlags &= 251;
                 if (value)
-                    f_NIU |= 0x04;
+                    f_GasFlags |= 0x04;
             }
         }
 
         public void ToStream(BinaryWriter bWrite)
         {
-            bWrite.Write(f_ga);
-            bWrite.Write(f_ge);
+            bWrite.Write(f_GasTyp);
+            bWrite.Write(f_GasUnit);
             bWrite.Write(f_pot);
             bWrite.Write(f_value);
-            bWrite.Write(f_NIU);
+            bWrite.Write(f_GasFlags);
         }
 
         public void FromStream(BinaryReader bRead)
         {
-            f_ga = bRead.ReadByte();
-            f_ge = bRead.ReadByte();
+            f_GasTyp = bRead.ReadByte();
+            f_GasUnit = bRead.ReadByte();
             f_pot = bRead.ReadSByte();
             f_value = bRead.ReadInt16();
-            f_NIU = bRead.ReadByte();
+            f_GasFlags = bRead.ReadByte();
         }
     }
 }
