@@ -19,7 +19,7 @@ namespace DS400
 
 
         private ushort f_PWMStart;
-        public ushort PWMSart
+        public ushort PWMStart
         {
             get { return f_PWMStart; }
             set { f_PWMStart = value; }

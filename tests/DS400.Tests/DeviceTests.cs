@@ -125,18 +125,18 @@ namespace DS400.Tests
         {
             DSFlowConfig f = Ts.DS_Flow;
             f.PWMMax = 900;
-            f.PWMSart = 250;
+            f.PWMStart = 250;
             f.desired = 450;
             f.FlowTimer = 60;
             f.MaxDelta = 12;
             f.MaxError = 3;
             Exchange(TS400Config.SubComandList.DSFlowWrite);
 
-            f.PWMMax = f.PWMSart = f.desired = f.FlowTimer = 0;
+            f.PWMMax = f.PWMStart = f.desired = f.FlowTimer = 0;
             f.MaxDelta = f.MaxError = 0;
             Exchange(TS400Config.SubComandList.DSFlowRead);
             Assert.Equal(new ushort[] { 900, 250, 450, 60, 12, 3 },
-                new[] { f.PWMMax, f.PWMSart, f.desired, f.FlowTimer, f.MaxDelta, f.MaxError });
+                new[] { f.PWMMax, f.PWMStart, f.desired, f.FlowTimer, f.MaxDelta, f.MaxError });
         }
 
         [Fact]
