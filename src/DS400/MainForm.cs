@@ -56,7 +56,7 @@ namespace DS400
                 NewButton("Send", OnSend)));
             Controls.Add(Status);
 
-            Ts.SampleEvent += OnSample;
+            Ts.ExchangeEvent += OnExchange;
             Load += delegate { FillPorts(); };
             CommandBox.SelectedIndex = 0;
             ShowServiceDates();
@@ -124,7 +124,7 @@ namespace DS400
             ShowServiceDates();
         }
 
-        void OnSample(object sender, DvEvtArgs e)
+        void OnExchange(object sender, DvEvtArgs e)
         {
             if (e.ID == 0xFF && e.SubCm == 0xFF)
                 Status.Text = "No answer (time-out)";

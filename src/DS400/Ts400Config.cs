@@ -56,7 +56,7 @@ namespace DS400
         /// </summary>
         private byte ClientID { get; set; }
 
-        public event EventHandler<DvEvtArgs> SampleEvent;
+        public event EventHandler<DvEvtArgs> ExchangeEvent;
         /// <summary>
         /// Reports each finished exchange. ID 0xFF with sub 0xFF means a timeout, sub 0xFE means
         /// sending threw, and for device error replies the error code arrives as the sub.
@@ -66,8 +66,8 @@ namespace DS400
             byte aCM,
             byte aSubCm)
         {
-            if (SampleEvent != null)
-                SampleEvent(this, new DvEvtArgs(aID, aCM, aSubCm));
+            if (ExchangeEvent != null)
+                ExchangeEvent(this, new DvEvtArgs(aID, aCM, aSubCm));
 
         }
         

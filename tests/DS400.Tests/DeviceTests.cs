@@ -26,17 +26,17 @@ namespace DS400.Tests
 
         public DeviceTests()
         {
-            Ts.SampleEvent += OnSample;
+            Ts.ExchangeEvent += OnExchange;
             Ts.ConnectDevice(Port);
         }
 
         public void Dispose()
         {
             Ts.ClosePort();
-            Ts.SampleEvent -= OnSample;
+            Ts.ExchangeEvent -= OnExchange;
         }
 
-        void OnSample(object sender, DvEvtArgs e)
+        void OnExchange(object sender, DvEvtArgs e)
         {
             events.Add(e);
         }
