@@ -77,8 +77,6 @@ namespace DS400
                     else f_DSName[i] = tmpDSName[i];
                 }
                 f_DSName[DSNameLength - 1] = 0;
-
-                tmpDSName = null;
             }
         }
 

@@ -47,7 +47,6 @@ namespace DS400
                         f_GasID[i] = 0;
                 }
                 f_GasID[MaxGasIdLength - 1] = 0;
-                _v = null;
             }
         }
 

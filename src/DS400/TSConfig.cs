@@ -95,8 +95,7 @@ namespace DS400
         /// </summary>
         public int GetGasListIDX(byte aGasno)
         {
-            int idx = AGasList.FindIndex(delegate(Gasdef AGasdef) { return AGasdef.TalneZoGasno == aGasno; });
-            return idx;
+            return AGasList.FindIndex(delegate(Gasdef AGasdef) { return AGasdef.TalneZoGasno == aGasno; });
         }
 
         public int GasListCount { get { return AGasList.Count; } }

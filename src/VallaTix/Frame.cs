@@ -192,7 +192,7 @@ namespace VallaTix
                
                     MBPort.DoOpen(PortName, 19200, 8, StopBits.One, Parity.Even, Handshake.None);
             }
-            catch (Exception ex) { throw; }
+            catch (Exception) { throw; }
         }
             
         /// <summary>
@@ -224,7 +224,7 @@ namespace VallaTix
                     {
                         MBPort.PortClose();
                     }
-                    catch (Exception ex) { throw; }
+                    catch (Exception) { throw; }
                 }
         }
         

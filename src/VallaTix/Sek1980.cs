@@ -22,9 +22,7 @@ namespace VallaTix
         {
             DateTime dt80 = new DateTime(1980, 1, 1, 0, 0, 0);
                         
-            DateTime d = dt80.AddSeconds(Sek);
-
-            return d;
+            return dt80.AddSeconds(Sek);
         }
 
         public static UInt32 SysTimeSek()
@@ -39,24 +37,18 @@ namespace VallaTix
         /// </summary>
         public static UInt16 DateOnly(DateTime WinDateTime)
         { 
-            UInt16 v = (ushort)(ToSek(WinDateTime)/86400); 
-            return v;
+            return (ushort)(ToSek(WinDateTime)/86400); 
         }
 
         public static UInt16 DateOnly(uint Sek)
         {
-            UInt16 v = (ushort)(Sek / 86400);
-            return v;
+            return (ushort)(Sek / 86400);
         }
 
         public static DateTime DateToDateTime(UInt16 ADate)
         {
-            DateTime d;
-
             // The day count is widened to uint before multiplying by 86400, so 65535 days fits.
-            d = ToDateTime(ADate * 86400u);
-
-            return d;
+            return ToDateTime(ADate * 86400u);
         }
     }
 }

@@ -156,9 +156,7 @@ namespace VallaTix
                     portlist.Insert(0, LastPort);
                 }
             }
-            string[] portlistArray = new string[portlist.Count];
-            portlist.CopyTo(portlistArray);
-            return portlistArray;
+            return portlist.ToArray();
 
         }
 

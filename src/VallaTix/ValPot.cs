@@ -40,7 +40,7 @@ namespace VallaTix {
                 {
                     v = Convert.ToDouble(value);
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     fError = true;
                     fValStr = "Error";
