@@ -92,7 +92,7 @@ namespace DS400
             get { return !(f_OptSen == 0); }
         }
 
-        public bool PresureSen
+        public bool PressureSen
         {
             get { return !(f_PreSen == 0); }
         }

@@ -217,7 +217,7 @@ namespace DS400.Tests
             DSDebugInfo d = Ts.DS_Debug;
             Assert.Equal(new[] { true, false, true, true, false, true, true, true },
                 new[] { d.ValveState, d.Charge400State, d.ChargeState, d.D13Green, d.D13Red,
-                        d.Pump, d.OptSen, d.PresureSen });
+                        d.Pump, d.OptSen, d.PressureSen });
             Assert.Equal(new short[] { 512, 100, 200, 1240, 480, 0, 350 },
                 new[] { d.MicValue, d.PREVal1wire, d.PREVal2wire, d.UBValue, d.FlowValue,
                         d.FlowErrors, d.FlowPWM });
